@@ -1,6 +1,6 @@
 namespace Zipping 
 { 
- using ICSharpCode.SharpZipLib.Checksums;  
+ using ICSharpCode.SharpZipLib.Checksum;  
  using System;  
  
  using System.Collections; 
@@ -250,7 +250,7 @@ namespace Zipping
  								}
 
  								// Update checksum value using the given range.
- 								crc32.Update(buffer, 0, bufferSize);
+ 								crc32.Update(new ArraySegment<byte>(buffer, 0, bufferSize));
  							}
 
  							// With storePath the drive or share root is dropped. "C:\data\a.txt"
