@@ -118,11 +118,23 @@ namespace Parallel.Sort.Test
             // A larger divisor narrows the key range, 93/10 = 9 gives keys 1 to 8, producing many
             // equal keys to expose instability.
             modFactor = 10;
-            ManyStringAdder(ref stringDupesList, 93);
-            StableSortedListValidator(parallelDo.MSQuickSort(stringDupesList));
-            // Not reached when the assertion fails, so modFactor can remain 10 for later tests in
-            // the same run.
-            modFactor = 2;
+            try
+            {
+                ManyStringAdder(ref stringDupesList, 93);
+                StableSortedListValidator(parallelDo.MSQuickSort(stringDupesList));
+            }
+            finally
+            {
+                // Restored even when the assertion fails, since later tests read modFactor.
+                modFactor = 2;
+            }
+        }
+
+        [TestMethod]
+        public void MSQuickSortStableTestRestoresModFactorWhenItFails()
+        {
+            Assert.ThrowsExactly<AssertFailedException>(MSQuickSortStableTest_FAIL_EXPECTED);
+            Assert.AreEqual(2, modFactor);
         }
 
         [TestMethod]
