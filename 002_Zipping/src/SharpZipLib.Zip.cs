@@ -19,15 +19,16 @@ namespace Zipping
 
  			public static string[] UnZip(string sZipFileName, string sDest, bool withPath) 
  			{ 
+ 				int entryCount = CountEntries(sZipFileName);
+ 				if (entryCount == BAD_FILE) throw new InvalidDataException("'" + sZipFileName + "' is not a zip file.");
  				// Sized by every entry, directories included, so slots for directory or nameless
  				// entries stay null at the end of the returned array.
- 				string[] outPutFiles = new string[CountEntries(sZipFileName)]; 
+ 				string[] outPutFiles = new string[entryCount]; 
  				int outFileIndex = 0; 
 
  				// The actual zip reader.
 
- 				ZipInputStream zipIn = new ZipInputStream(File.OpenRead(sZipFileName));
-
+ 				using (ZipInputStream zipIn = new ZipInputStream(File.OpenRead(sZipFileName)))
  				{ 
  					ZipEntry theEntry; 
  					for (int i = 0 ; i < outPutFiles.Length ; i++) 
@@ -77,7 +78,7 @@ namespace Zipping
  							}
 
  							// create all the output files using a file stream.
-							FileStream streamWriter = File.Create(fileName);
+							using (FileStream streamWriter = File.Create(fileName))
 							{
 
 								int size = 2048;
@@ -104,9 +105,8 @@ namespace Zipping
  						} 
 
  					} 
+ 					zipIn.Close();
  				} 
-
- 				zipIn.Close();
 
  				return outPutFiles; 
  			} 
